@@ -57,9 +57,7 @@ namespace AjaxWebPart
             //Set the ProgressTemplate
             string templateHtml = "<div><img alt=\"Loading...\" src=\"/_layouts/images/loader.gif\"/>Loading...</div>";
             this.updateProgress.ProgressTemplate = new ProgressTemplate(templateHtml);
-            // This uses the panel's ClientID as it is at this point, before the panel is added to
-            // the control tree.
-            this.updateProgress.AssociatedUpdatePanelID = udatePanel.ClientID;
+            this.updateProgress.AssociatedUpdatePanelID = udatePanel.ID;
 
             // Conditional mode refreshes this panel only when a postback comes from inside it,
             // here the Calculate button, and not on every asynchronous postback on the page.
@@ -106,9 +104,8 @@ namespace AjaxWebPart
         {
             //Sleep for a while to get a chance to see the progress bar
             Thread.Sleep(1000);
-            // Int32.Parse throws on empty, non-numeric or out-of-range input, and the addition is
-            // unchecked. For example, 2147483647 + 1 shows -2147483648.
-            label3.Text = Convert.ToString(Int32.Parse(textBox1.Text) + Int32.Parse(textBox2.Text));
+            // Int32.Parse throws on empty, non-numeric or out-of-range input; the sum is taken as Int64.
+            label3.Text = Convert.ToString((long)Int32.Parse(textBox1.Text) + Int32.Parse(textBox2.Text));
         }
 
         private void EnsureUpdatePanelFixups()

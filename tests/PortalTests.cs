@@ -91,17 +91,19 @@ namespace AjaxWebPart.Tests
         public void PageShowsThePart()
         {
             string page = this.portal.Get();
-            Assert.Matches("<div id=\"_UpdatePanel\">\\s*<span>Enter 1st Number: </span><input type=\"text\" name=\"Calculator\\$TextBox1\"", page);
+            Assert.Matches("<div id=\"Calculator__UpdatePanel\">\\s*<span>Enter 1st Number: </span><input type=\"text\" name=\"Calculator\\$TextBox1\"", page);
             Assert.Contains("<span>Enter 2nd Number: </span><input type=\"text\" name=\"Calculator$TextBox2\"", page);
             Assert.Contains("<input type=\"submit\" name=\"Calculator$ctl03\" value=\"Calculate\" />", page);
             Assert.Contains("<div id=\"Calculator__UpdateProgress\" style=\"display:none;\">", page);
             Assert.Contains("<div><img alt=\"Loading...\" src=\"/_layouts/images/loader.gif\"/>Loading...</div>", page);
+            Assert.Contains("\"associatedUpdatePanelId\":\"Calculator__UpdatePanel\"", page);
         }
 
         [Fact]
         public void CalculateAddsInAPartialPostback()
         {
-            Assert.Matches("\\|updatePanel\\|_UpdatePanel\\|[^|]*&nbsp;&nbsp;<span>42</span>", this.portal.Calculate("12", "30"));
+            Assert.Matches("\\|updatePanel\\|Calculator__UpdatePanel\\|[^|]*&nbsp;&nbsp;<span>42</span>", this.portal.Calculate("12", "30"));
+            Assert.Contains("<span>2147483648</span>", this.portal.Calculate("2147483647", "1"));
             Assert.Contains("|error|500|", this.portal.Calculate("", "30"));
         }
 
