@@ -34,7 +34,7 @@ namespace AjaxWebPart
         TextBox textBox2;
 
         /// UpdatePanel used for performing partial postbacks
-        protected System.Web.UI.UpdatePanel udatePanel;
+        protected System.Web.UI.UpdatePanel updatePanel;
 
         /// UpdateProgress for the user feedback while partial postback is performed.
         protected System.Web.UI.UpdateProgress updateProgress;
@@ -48,22 +48,22 @@ namespace AjaxWebPart
             EnsureUpdatePanelFixups();
 
             //Instantiate the updatepanel
-            this.udatePanel = new System.Web.UI.UpdatePanel();
+            this.updatePanel = new System.Web.UI.UpdatePanel();
             this.updateProgress = new System.Web.UI.UpdateProgress();
 
             //Assign it an ID
-            this.udatePanel.ID = "_UpdatePanel";
+            this.updatePanel.ID = "_UpdatePanel";
             this.updateProgress.ID = "_UpdateProgress";
             //Set the ProgressTemplate
             string templateHtml = "<div><img alt=\"Loading...\" src=\"/_layouts/images/loader.gif\"/>Loading...</div>";
             this.updateProgress.ProgressTemplate = new ProgressTemplate(templateHtml);
-            this.updateProgress.AssociatedUpdatePanelID = udatePanel.ID;
+            this.updateProgress.AssociatedUpdatePanelID = updatePanel.ID;
 
             // Conditional mode refreshes this panel only when a postback comes from inside it,
             // here the Calculate button, and not on every asynchronous postback on the page.
-            this.udatePanel.UpdateMode = System.Web.UI.UpdatePanelUpdateMode.Conditional;
+            this.updatePanel.UpdateMode = System.Web.UI.UpdatePanelUpdateMode.Conditional;
             //Add it to the controls collection
-            this.Controls.Add(udatePanel);
+            this.Controls.Add(updatePanel);
 
             //Instantiate the rest of the controls
             this.label = new Label();
@@ -81,23 +81,23 @@ namespace AjaxWebPart
             this.textBox2.ID = "TextBox2";
 
             //Add the control as a child of the UpdatePanel control.
-            this.udatePanel.ContentTemplateContainer.Controls.Add(label);
-            this.udatePanel.ContentTemplateContainer.Controls.Add(textBox1);
-            this.udatePanel.ContentTemplateContainer.Controls.Add(new LiteralControl("<br />"));
+            this.updatePanel.ContentTemplateContainer.Controls.Add(label);
+            this.updatePanel.ContentTemplateContainer.Controls.Add(textBox1);
+            this.updatePanel.ContentTemplateContainer.Controls.Add(new LiteralControl("<br />"));
 
-            this.udatePanel.ContentTemplateContainer.Controls.Add(label2);
-            this.udatePanel.ContentTemplateContainer.Controls.Add(textBox2);
-            this.udatePanel.ContentTemplateContainer.Controls.Add(new LiteralControl("<br /><br />"));
+            this.updatePanel.ContentTemplateContainer.Controls.Add(label2);
+            this.updatePanel.ContentTemplateContainer.Controls.Add(textBox2);
+            this.updatePanel.ContentTemplateContainer.Controls.Add(new LiteralControl("<br /><br />"));
 
             Button button = new Button();
             button.Text = "Calculate";
             button.Click += new EventHandler(HandleButtonClick);
-            this.udatePanel.ContentTemplateContainer.Controls.Add(button);
+            this.updatePanel.ContentTemplateContainer.Controls.Add(button);
 
-            this.udatePanel.ContentTemplateContainer.Controls.Add(new LiteralControl("&nbsp;&nbsp;"));
+            this.updatePanel.ContentTemplateContainer.Controls.Add(new LiteralControl("&nbsp;&nbsp;"));
 
-            this.udatePanel.ContentTemplateContainer.Controls.Add(label3);
-            this.udatePanel.ContentTemplateContainer.Controls.Add(updateProgress);
+            this.updatePanel.ContentTemplateContainer.Controls.Add(label3);
+            this.updatePanel.ContentTemplateContainer.Controls.Add(updateProgress);
         }
 
         private void HandleButtonClick(object sender, EventArgs eventArgs)
