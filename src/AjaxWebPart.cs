@@ -19,19 +19,19 @@ namespace AjaxWebPart
         }
 
         /// Label for the first number textbox
-        Label label;
+        Label firstNumberLabel;
 
         /// Label for the 2nd number textbox
-        Label label2;
+        Label secondNumberLabel;
 
         /// Label for displaying result
-        Label label3;
+        Label resultLabel;
 
         /// Textbox for the 1st number
-        TextBox textBox1;
+        TextBox firstNumberTextBox;
 
         /// Textbox for the 2nd number
-        TextBox textBox2;
+        TextBox secondNumberTextBox;
 
         /// UpdatePanel used for performing partial postbacks
         protected System.Web.UI.UpdatePanel updatePanel;
@@ -66,27 +66,27 @@ namespace AjaxWebPart
             this.Controls.Add(updatePanel);
 
             //Instantiate the rest of the controls
-            this.label = new Label();
-            this.label2 = new Label();
-            this.label3 = new Label();
+            this.firstNumberLabel = new Label();
+            this.secondNumberLabel = new Label();
+            this.resultLabel = new Label();
 
             //Assign their text
-            this.label.Text = "Enter 1st Number: ";
-            this.label2.Text = "Enter 2nd Number: ";
+            this.firstNumberLabel.Text = "Enter 1st Number: ";
+            this.secondNumberLabel.Text = "Enter 2nd Number: ";
 
             //Create the text boxes
-            this.textBox1 = new TextBox();
-            this.textBox1.ID = "TextBox1";
-            this.textBox2 = new TextBox();
-            this.textBox2.ID = "TextBox2";
+            this.firstNumberTextBox = new TextBox();
+            this.firstNumberTextBox.ID = "TextBox1";
+            this.secondNumberTextBox = new TextBox();
+            this.secondNumberTextBox.ID = "TextBox2";
 
             //Add the control as a child of the UpdatePanel control.
-            this.updatePanel.ContentTemplateContainer.Controls.Add(label);
-            this.updatePanel.ContentTemplateContainer.Controls.Add(textBox1);
+            this.updatePanel.ContentTemplateContainer.Controls.Add(firstNumberLabel);
+            this.updatePanel.ContentTemplateContainer.Controls.Add(firstNumberTextBox);
             this.updatePanel.ContentTemplateContainer.Controls.Add(new LiteralControl("<br />"));
 
-            this.updatePanel.ContentTemplateContainer.Controls.Add(label2);
-            this.updatePanel.ContentTemplateContainer.Controls.Add(textBox2);
+            this.updatePanel.ContentTemplateContainer.Controls.Add(secondNumberLabel);
+            this.updatePanel.ContentTemplateContainer.Controls.Add(secondNumberTextBox);
             this.updatePanel.ContentTemplateContainer.Controls.Add(new LiteralControl("<br /><br />"));
 
             Button button = new Button();
@@ -96,7 +96,7 @@ namespace AjaxWebPart
 
             this.updatePanel.ContentTemplateContainer.Controls.Add(new LiteralControl("&nbsp;&nbsp;"));
 
-            this.updatePanel.ContentTemplateContainer.Controls.Add(label3);
+            this.updatePanel.ContentTemplateContainer.Controls.Add(resultLabel);
             this.updatePanel.ContentTemplateContainer.Controls.Add(updateProgress);
         }
 
@@ -105,7 +105,7 @@ namespace AjaxWebPart
             //Sleep for a while to get a chance to see the progress bar
             Thread.Sleep(1000);
             // Int32.Parse throws on empty, non-numeric or out-of-range input; the sum is taken as Int64.
-            label3.Text = Convert.ToString((long)Int32.Parse(textBox1.Text) + Int32.Parse(textBox2.Text));
+            resultLabel.Text = Convert.ToString((long)Int32.Parse(firstNumberTextBox.Text) + Int32.Parse(secondNumberTextBox.Text));
         }
 
         private void EnsureUpdatePanelFixups()
