@@ -150,9 +150,7 @@ namespace AjaxWebPart
         {
             // The markup is emitted as-is, without encoding, so the string passed to the
             // constructor must be valid HTML.
-            LiteralControl ltr = new LiteralControl(template);
-
-            container.Controls.Add(ltr);
+            container.Controls.Add(new LiteralControl(template));
 
         }
     }
